@@ -2344,6 +2344,47 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			return true;
 		}
 
+		/// <summary>
+		/// Method runs a SELECT query, its parameters left unset, and makes a Beldavia field of each of its result columns.
+		/// </summary>
+		/// <param name="user">The logged in user.</param>
+		/// <param name="metaSQL">SQL of the query - usually the Source property</param>
+		/// <param name="fields">Returned ArrayList of BeldaviaFields, in the order of the result columns.</param>
+		internal static void GetBeldaviaFieldsFromQuery(ref Logger logger, ApplicationUser user, string metaSQL, out ArrayList fields)
+		{
+			fields = new ArrayList();
+			BeldaviaField field = null;
+
+			try
+			{
+				if (!QueryIsSelect(metaSQL))
+				{
+					logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, "Query is not a SELECT statement: " + metaSQL);
+					return;
+				}
+
+				Command cmd = new Command(user);
+				Rowset rs = null;
+
+				cmd.CommandText = metaSQL;
+				cmd.Parameters.Generate();
+				rs = cmd.Execute(0, 1, RowsetMode.ReadOnly);
+
+				for (int i = 0; i < rs.Columns.Count; i++)
+				{
+					field = new BeldaviaField();
+					field.Field = new Identifier(StripEncasementCharacters(rs.Columns[i].ID), StripEncasementCharacters(rs.Columns[i].Caption));
+					field.FieldDataType = rs.Columns[i].DataType;
+					field.Length = rs.Columns[i].Length;
+					fields.Add(field);
+				}
+			}
+			catch (Exception e) 
+			{ 
+				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace);
+			}
+		}
+
 		private static ArrayList GetReferencedSystemCodeTables(ref Logger logger, ApplicationUser user, string connectionText, string tableID)
 		{
 			ArrayList	list = new ArrayList();

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 
 using Dexterra.Explorer.Adapter;
 using Dexterra.Server.Adapter;
+using CommandType = Dexterra.Explorer.Adapter.CommandType;
 
 namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 {

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using Dexterra.Server.MetaData;
 using Dexterra.Server.Adapter;
 using Beldavia.Core.DataManager;
+using Command = Dexterra.Server.MetaData.Command;
 
 namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 {
