@@ -68,6 +68,11 @@ namespace Beldavia.Core.SystemCodes.DataClasses
 
     public class SystemCodeCollection : List<SystemCode>
     {
+        public new SystemCode this[int index]
+        {
+            get { return base[index]; }
+        }
+
         public SystemCode this[long key]
         {
             get { return Find(c => c.Key == key); }
