@@ -156,23 +156,30 @@ static class Program
         return 0;
     }
 
-    /// <summary>Reads tab-separated records under a header line of the command's parameter columns; an empty cell is null.</summary>
+    /// <summary>Reads tab-separated records, under a header line naming some of the command's parameter columns, into a table
+    /// of all of them; an empty cell is null.</summary>
     static DataTable ReadRecords(Parameters parameters)
     {
         DataTable records = new DataTable();
-        string line = Console.In.ReadLine();
-        foreach (string name in line == null ? new string[0] : line.Split('\t'))
+        foreach (Parameter parameter in parameters)
         {
-            Parameter parameter = parameters.Find(p => p.ColumnName == name);
-            if (parameter == null)
-            {
-                throw new ArgumentException("The command has no parameter for the column " + name);
-            }
-            records.Columns.Add(name, Type.GetType(parameter.DataType));
+            records.Columns.Add(parameter.ColumnName, Type.GetType(parameter.DataType));
+        }
+        string line = Console.In.ReadLine();
+        string[] header = line == null ? new string[0] : line.Split('\t');
+        foreach (string name in header.Where(n => !records.Columns.Contains(n)))
+        {
+            throw new ArgumentException("The command has no parameter for the column " + name);
         }
         while ((line = Console.In.ReadLine()) != null && line.Length > 0)
         {
-            records.Rows.Add(line.Split('\t').Select(v => v.Length == 0 ? (object)DBNull.Value : v).ToArray());
+            DataRow record = records.NewRow();
+            string[] values = line.Split('\t');
+            for (int i = 0; i < header.Length && i < values.Length; i++)
+            {
+                record[header[i]] = values[i].Length == 0 ? (object)DBNull.Value : values[i];
+            }
+            records.Rows.Add(record);
         }
         records.AcceptChanges();
         return records;

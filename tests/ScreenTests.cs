@@ -1,0 +1,140 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+using Dexterra.Explorer.Adapter;
+using Dexterra.Server.Adapter;
+using Dexterra.Server.MetaData;
+using Beldavia.DexterraAdapter;
+using Beldavia.DexterraAdapter.BeldaviaV3Client;
+using ServerConnectionUtility = Beldavia.DexterraAdapter.BeldaviaV3Server.ConnectionUtility;
+using Command = Dexterra.Server.MetaData.Command;
+
+/// <summary>The Explorer's connection and command screens, joined to the server-side adapter through the Dexterra Server.</summary>
+public class ScreenTests
+{
+    private readonly Demo demo = new Demo();
+
+    private static T Find<T>(Control root, string name) where T : Control
+    {
+        return (T)root.Controls.Find(name, true)[0];
+    }
+
+    private static Form Show(Control control)
+    {
+        Form form = new Form { ClientSize = control.Size };
+        form.Controls.Add(control);
+        form.Show();
+        Application.DoEvents();
+        return form;
+    }
+
+    private AdapterConnection SavedConnection()
+    {
+        AdapterConnection connection = new AdapterConnection { Name = "demo", ConnectionString = demo.ConnectionText() };
+        connection.Server.SaveConnection(connection.Name, Demo.ADAPTER_NAME, connection.ConnectionString);
+        return connection;
+    }
+
+    /// <summary>Makes a command as the screen's definition page does, and reads it back from its RunTimeData.</summary>
+    private static AdapterCommand Generate(AdapterCommandUI ui, string name, string commandType, params string[] columns)
+    {
+        CommandUtility commandUtility = new CommandUtility();
+        IAdapterCommand generated = ui.GenerateBeldaviaCommand(ref commandUtility, name, commandType, "TYPE_ENTITY_FAMILIES", "Equipment", new ArrayList(columns));
+        return new AdapterCommand { RunTimeData = generated.RunTimeData };
+    }
+
+    private Command ServerCommand(AdapterCommand command)
+    {
+        Command serverCommand = new Command();
+        serverCommand.Definition.SourceText = command.RunTimeData;
+        serverCommand.Definition.Connection = demo.Connection;
+        return serverCommand;
+    }
+
+    [Fact]
+    public void ConnectionScreen_SetValuesWritesTheConnectionThatTheServerLogsInWith()
+    {
+        AdapterConnection connection = new AdapterConnection();
+        AdapterConnectionUI ui = new AdapterConnectionUI { Connection = connection };
+        Find<TextBox>(ui, "txtConnectionName").Text = "demo";
+        Find<TextBox>(ui, "txtUserID").Text = "demo";
+        Find<TextBox>(ui, "txtPassword").Text = "demo";
+        Find<TextBox>(ui, "txtDatasource").Text = demo.DbPath;
+        ui.SetValues();
+
+        Assert.Equal("demo", connection.Name);
+        Assert.Equal(string.Empty, ((ServerConnectionUtility)XmlUtils.Deserialize(typeof(ServerConnectionUtility), connection.ConnectionString)).ApplicationServer);
+        Assert.True(connection.Server.CanConnect(Demo.ADAPTER_NAME, connection.ConnectionString, null, null));
+
+        AdapterConnectionUI saved = new AdapterConnectionUI { Connection = connection };
+        using (Show(saved))
+        {
+            Assert.Equal(demo.DbPath, Find<TextBox>(saved, "txtDatasource").Text);
+            Assert.Equal("<local host>", Find<TextBox>(saved, "txtAppServer").Text);
+        }
+    }
+
+    [Fact]
+    public void CommandScreen_GeneratedCommandsRunOnTheServer()
+    {
+        AdapterCommandUI ui = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = SavedConnection(), RunTimeData = null } };
+        AdapterCommand insert = Generate(ui, "Equipment Insert", "INSERT", "ENTY_KEY", "EQUIP_ID");
+        Assert.Equal("@ENTY_KEY", insert.Parameters[0].Name);
+        DataTable records = new DataTable();
+        foreach (Parameter parameter in insert.Parameters)
+        {
+            records.Columns.Add(parameter.ColumnName, Type.GetType(parameter.DataType));
+        }
+        records.Rows.Add(DBNull.Value, "P-400");
+        Command command = ServerCommand(insert);
+        IList view = Demo.View(records);
+        DataRow[] rows = records.Select();
+        object connection = null, transaction = null;
+        Context context = new Context();
+        ((IAdapter)demo.Adapter).InsertRecords(ref command, ref view, ref connection, ref transaction, ref rows, ref context);
+        Assert.Equal(8L, records.Rows[0]["ENTY_KEY"]);
+
+        AdapterCommand select = Generate(ui, "Equipment Select", "SELECT", "ENTY_KEY", "EQUIP_ID", "STATUS");
+        DataTable results = new DataTable();
+        foreach (Column column in select.Columns)
+        {
+            results.Columns.Add(column.Name, Type.GetType(column.DataType));
+        }
+        command = ServerCommand(select);
+        view = Demo.View(results);
+        ((IAdapter)demo.Adapter).SelectRecords(ref command, ref view, ref connection, ref results, ref context);
+        Assert.Contains(results.Rows.Cast<DataRow>(), r => (string)r["EQUIP_ID"] == "P-400" && (long)r["ENTY_KEY"] == 8L);
+    }
+
+    [Fact]
+    public void CommandScreen_GenerateMultipleCommandsRaisesOneCommandPerCheckedKind()
+    {
+        AdapterCommandUI ui = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = SavedConnection(), RunTimeData = null } };
+        List<string> generated = new List<string>();
+        ui.Command.CommandGenerated += (sender, e) =>
+        {
+            foreach (DictionaryEntry entry in e.Commands)
+            {
+                IAdapterCommand command = (IAdapterCommand)entry.Value;
+                AdapterCommand saved = new AdapterCommand { RunTimeData = command.RunTimeData };
+                generated.Add(e.Name + ";" + entry.Key + ";" + command.Name + ";" + saved.Columns.Count + ";" + saved.Parameters.Count);
+            }
+        };
+        using (Show(ui))
+        {
+            Find<TabControl>(ui, "commandsTab").SelectedIndex = 1;
+            Find<ComboBox>(ui, "cboMetadataTypes").SelectedItem = "Entity Families";
+            Find<ListBox>(ui, "lstAvailableMetadataObjects").SelectedItem = "Equipment";
+            Find<Button>(ui, "btnSelectOne").PerformClick();
+            Find<CheckBox>(ui, "chkSelect").Checked = true;
+            Find<CheckBox>(ui, "chkInsert").Checked = true;
+            Find<Button>(ui, "btnGenerateCommands").PerformClick();
+        }
+        generated.Sort();
+        Assert.Equal(new[] { "Equipment;Insert;Equipment Insert;0;8", "Equipment;Select;Equipment Select;8;0" }, generated);
+    }
+}
