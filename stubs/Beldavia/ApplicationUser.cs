@@ -8,13 +8,10 @@ namespace Beldavia.Core.Security.ApplicationUser
 {
     public class ApplicationUser
     {
-        private ApplicationUser(string datasource, string userID)
+        private ApplicationUser(string datasource)
         {
             Datasource = datasource;
-            UserID = userID;
         }
-
-        public string UserID { get; private set; }
 
         internal string Datasource { get; private set; }
 
@@ -28,7 +25,7 @@ namespace Beldavia.Core.Security.ApplicationUser
             {
                 throw new BeldaviaException("Unknown datasource: " + datasource);
             }
-            ApplicationUser user = new ApplicationUser(datasource, userID);
+            ApplicationUser user = new ApplicationUser(datasource);
             if (Database.Select(user, "SELECT USER_ID FROM MI_USERS WHERE USER_ID = @0 AND USER_PASSWORD = @1", userID, password).Count == 0)
             {
                 throw new BeldaviaException("Invalid user ID or password.");

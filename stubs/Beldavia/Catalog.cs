@@ -74,7 +74,7 @@ namespace Beldavia.Core.Catalog.Manager
 
     public class CatalogItemProperty
     {
-        public string Name { get; internal set; }
+        internal string Name { get; set; }
         public object Value { get; internal set; }
     }
 }

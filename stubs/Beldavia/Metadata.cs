@@ -82,7 +82,7 @@ namespace Beldavia.Core.Metadata
 
     public class Field
     {
-        public long Key { get; internal set; }
+        internal long Key { get; set; }
         public string ID { get; internal set; }
         public string Caption { get; internal set; }
         public DataType DataType { get; internal set; }

@@ -13,6 +13,6 @@ namespace Beldavia.Core.Proxies
             ApplicationServer = applicationServer ?? string.Empty;
         }
 
-        public string ApplicationServer { get; private set; }
+        internal string ApplicationServer { get; private set; }
     }
 }
