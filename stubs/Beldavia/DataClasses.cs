@@ -37,8 +37,6 @@ namespace Beldavia.Core.DataManager.DataClasses
         public Family Family { get; private set; }
         public DataFieldCollection Fields { get; private set; }
 
-        internal ApplicationUser User { get { return _user; } }
-
         /// <summary>Columns beside the key and the fields that a new row is written with.</summary>
         protected virtual Dictionary<string, object> LinkColumns()
         {
