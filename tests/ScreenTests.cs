@@ -111,6 +111,31 @@ public class ScreenTests
     }
 
     [Fact]
+    public void CommandScreen_DefinitionPageKeepsEveryColumnThroughSaveAndReopen()
+    {
+        AdapterConnection connection = SavedConnection();
+        AdapterCommandUI ui = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = connection, RunTimeData = null } };
+        using (Show(ui))
+        {
+            Find<ComboBox>(ui, "cboDefCommandTypes").SelectedItem = "Select";
+            Find<ComboBox>(ui, "cboDefMetadataTypes").SelectedItem = "Entity Families";
+            Find<ComboBox>(ui, "cboDefMetadataObjects").SelectedItem = "Equipment";
+            Application.DoEvents();
+            ui.SetValues();
+        }
+        Columns columns = new AdapterCommand { RunTimeData = ui.Command.RunTimeData }.Columns;
+        Assert.Equal("ENTY_KEY", columns[0].Name);
+        Assert.Equal(8, columns.Count);
+
+        AdapterCommandUI reopened = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = connection, RunTimeData = ui.Command.RunTimeData } };
+        using (Show(reopened))
+        {
+            reopened.SetValues();
+        }
+        Assert.Equal(8, new AdapterCommand { RunTimeData = reopened.Command.RunTimeData }.Columns.Count);
+    }
+
+    [Fact]
     public void CommandScreen_GenerateMultipleCommandsRaisesOneCommandPerCheckedKind()
     {
         AdapterCommandUI ui = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = SavedConnection(), RunTimeData = null } };

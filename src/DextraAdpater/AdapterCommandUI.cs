@@ -1403,6 +1403,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 			try
 			{
 				_columnsDataset.Tables[0].ColumnChanging -= new DataColumnChangeEventHandler(ColumnsTable_ColumnChanging);
+				gridColumns.DataSource = null;
 
 				string metadataObjectID = GetIDFromMetadataObjects( cboDefMetadataObjects.Text );
 				string metadataTypeID = GetKeyFromNameValueCollection(_metadataTypesNVC, cboDefMetadataTypes.Text );
@@ -1573,6 +1574,11 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				}
 
 				_columnsDataset.AcceptChanges();
+				gridColumns.DataSource = _columnsDataset.Tables[0].DefaultView;
+				if (_columnsDataset.Tables[0].Rows.Count > 0)
+				{
+					gridColumns.EndEdit(gridColumns.TableStyles[COL_TABLE_NM].GridColumnStyles[COL_INCLUDED], 0, true);
+				}
 				gridColumns.Refresh();
 
 				EnableDisableControls();
@@ -1684,6 +1690,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 					}
 				}
 			}
+			gridColumns.Refresh();
 		}
 
 		private bool ColumnIsSystem(string columnName)
