@@ -752,6 +752,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				catch (Exception e) 
 				{ 
 					logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace); 
+					throw;
 				}
 			}
 			else if (commandUtility.MetadataType == TYPE_SYSTEM_CODES)
@@ -1778,7 +1779,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						if (mEntity == null)
 						{
 							records[i].AcceptChanges();
-							break;
+							continue;
 						}
 						
 						record = records[i];
@@ -1845,6 +1846,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			catch (Exception e) 
 			{ 
 				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace);
+				throw;
 			}
 		}
 
@@ -2064,6 +2066,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			catch (Exception e) 
 			{ 
 				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace); 
+				throw;
 			}
 
 		}
@@ -2163,6 +2166,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			catch (Exception e) 
 			{ 
 				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace); 
+				throw;
 			}
 		}
 
@@ -2336,7 +2340,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			insert = metaSQL.IndexOf(COMMAND_INSERT);
 			delete = metaSQL.IndexOf(COMMAND_DELETE);
 
-			if (update < select || insert < select || delete < select)
+			if ((update >= 0 && update < select) || (insert >= 0 && insert < select) || (delete >= 0 && delete < select))
 			{
 				return false;
 			}
@@ -2703,10 +2707,9 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				{
 					if (String.IsNullOrEmpty(context.Variables[key].ToString()))
 					{
-						break;
+						continue;
 					}
 					CurrentValue = CurrentValue.Replace(key, context.Variables[key].ToString());
-					break;
 				}
 			}
 			return CurrentValue;

@@ -112,6 +112,7 @@ public class AdapterTests
     {
         DataTable adHoc = Definition("TYPE_QUERIES", "SELECT [EQUIP_ID], [WEIGHT] FROM [Equipment] WHERE [WEIGHT] > (? :n :id=minWeight)");
         Assert.Equal(new[] { "EQUIP_ID", "WEIGHT" }, Names(adHoc));
+        Assert.Equal(new[] { "EQUIP_ID" }, Names(Definition("TYPE_QUERIES", "\r\nSELECT [EQUIP_ID] FROM [Equipment]")));
         Assert.Equal(50, adHoc.Columns["EQUIP_ID"].MaxLength);
         Assert.Equal(typeof(double), adHoc.Columns["WEIGHT"].DataType);
 
@@ -127,8 +128,8 @@ public class AdapterTests
     [Fact]
     public void SelectRecords_EntityFamilyWithClauseAndContextReplacement()
     {
-        Command command = demo.Command("SELECT", "TYPE_ENTITY_FAMILIES", "Equipment", "WHERE [Equipment].[STATUS] <> '%STATUS%' ORDER BY [Equipment].[EQUIP_ID]");
-        DataTable rows = demo.Select(command, Demo.Context("%STATUS%", "Retired"), "ENTY_KEY", "EQUIP_ID", "WEIGHT", "INSTALL_DATE", "IS_CRITICAL", "LABEL");
+        Command command = demo.Command("SELECT", "TYPE_ENTITY_FAMILIES", "Equipment", "WHERE [Equipment].[STATUS] <> '%STATUS%' AND [Equipment].[WEIGHT] > %MIN% ORDER BY [Equipment].[EQUIP_ID]");
+        DataTable rows = demo.Select(command, Demo.Context("%STATUS%", "Retired", "%MIN%", "100"), "ENTY_KEY", "EQUIP_ID", "WEIGHT", "INSTALL_DATE", "IS_CRITICAL", "LABEL");
         Assert.Equal(new[] { "3;P-100;120.5;04/01/2019 00:00:00;True;P-100 (Active)", "4;P-200;118;06/15/2020 00:00:00;False;P-200 (Spare)" }, Demo.Rows(rows));
     }
 
@@ -145,6 +146,8 @@ public class AdapterTests
         Command command = demo.Command("SELECT", "TYPE_QUERIES", "TYPE_QUERIES", "SELECT [EQUIP_ID] FROM [Equipment] WHERE [WEIGHT] > (? :n :id=minWeight) ORDER BY [EQUIP_ID]");
         Assert.Equal(new[] { "P-100", "P-200" }, Demo.Rows(demo.Select(command, Demo.Context("MINWEIGHT", "100"), "EQUIP_ID")));
         Assert.Empty(demo.Select(command, new Context(), "EQUIP_ID").Rows);
+        Command misspelt = demo.Command("SELECT", "TYPE_QUERIES", "TYPE_QUERIES", "SELECT [EQUIP_ID] FROM [Equipment] WHERE [STATE] = 'TX'");
+        Assert.ThrowsAny<System.Exception>(() => demo.Select(misspelt, new Context(), "EQUIP_ID"));
     }
 
     [Fact]
@@ -235,7 +238,7 @@ public class AdapterTests
         Assert.Equal(new[] { "8;P-400;Spare;50;P-400 (Spare)" }, Demo.Rows(records));
         Assert.Equal("P-400 (Spare)", demo.Scalar("SELECT [LABEL] FROM [Equipment] WHERE ENTY_KEY = 8"));
 
-        Change("UPDATE", demo.Command("UPDATE", "TYPE_ENTITY_FAMILIES", "Equipment", "", "", "", "ENTY_KEY", "STATUS"), Demo.Records("ENTY_KEY,STATUS", new object[] { 4L, "Active" }));
+        Change("UPDATE", demo.Command("UPDATE", "TYPE_ENTITY_FAMILIES", "Equipment", "", "", "", "ENTY_KEY", "STATUS"), Demo.Records("ENTY_KEY,STATUS", new object[] { 99L, "Spare" }, new object[] { 4L, "Active" }));
         Assert.Equal("P-200 (Active)", demo.Scalar("SELECT [LABEL] FROM [Equipment] WHERE ENTY_KEY = 4"));
 
         Change("DELETE", demo.Command("DELETE", "TYPE_ENTITY_FAMILIES", "Equipment", "", "", "", "ENTY_KEY"), Demo.Records("ENTY_KEY", new object[] { 5L }));
@@ -244,6 +247,13 @@ public class AdapterTests
         DataRow[] keyless = Change("INSERT", demo.Command("INSERT", "TYPE_ENTITY_FAMILIES", "Equipment", "", "", "", "EQUIP_ID"), Demo.Records("EQUIP_ID", new object[] { "P-500" }));
         Assert.Contains("ENTY_KEY", keyless[0].RowError);
         Assert.Equal(0L, demo.Scalar("SELECT COUNT(*) FROM [Equipment] WHERE [EQUIP_ID] = 'P-500'"));
+
+        foreach (string kind in new[] { "INSERT", "UPDATE", "DELETE" })
+        {
+            Command wrongPassword = demo.Command(kind, "TYPE_ENTITY_FAMILIES", "Equipment", "", "", "", "ENTY_KEY", "EQUIP_ID");
+            wrongPassword.Definition.Connection = new ConnectionDefinition { ConnectionText = demo.ConnectionText(password: "wrong") };
+            Assert.ThrowsAny<System.Exception>(() => Change(kind, wrongPassword, Demo.Records("ENTY_KEY,EQUIP_ID", new object[] { 3L, "P-500" })));
+        }
     }
 
     [Fact]

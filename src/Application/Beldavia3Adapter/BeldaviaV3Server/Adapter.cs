@@ -62,6 +62,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             catch (Exception ex)
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
+                throw;
             }
 
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting DeleteRecords");
@@ -96,6 +97,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             catch (Exception ex)
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
+                throw;
             }
 
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting UpdateRecords");
@@ -134,6 +136,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             catch (Exception ex)
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
+                throw;
             }
 
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting InsertRecords");
@@ -150,6 +153,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             catch (Exception ex)
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
+                throw;
             }
 
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting SelectRecords");
@@ -264,6 +268,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
                 updater = null;
+                throw;
             }
 
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting CommitTransaction()");
@@ -286,6 +291,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
                 updater = null;
+                throw;
             }
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting RollbackTransaction()");
         }
