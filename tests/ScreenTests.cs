@@ -135,31 +135,69 @@ public class ScreenTests
         Assert.Equal(8, new AdapterCommand { RunTimeData = reopened.Command.RunTimeData }.Columns.Count);
     }
 
+    /// <summary>Each command of a generation, as the event hands it on: its kind, name, design time data, what its RunTimeData
+    /// reads back as, and then its own columns and parameters.</summary>
+    private static IEnumerable<string> Describe(CommandGeneratedEventArgs e)
+    {
+        foreach (DictionaryEntry entry in e.Commands)
+        {
+            IAdapterCommand command = (IAdapterCommand)entry.Value;
+            AdapterCommand saved = new AdapterCommand { RunTimeData = command.RunTimeData };
+            yield return e.Name + ";" + entry.Key + ";" + command.Name + ";" + command.DesignTimeData + ";" + saved.Columns.Count + ";" + saved.Parameters.Count
+                + "|" + string.Join(",", command.Columns.Select(c => c.Name).Concat(command.Parameters.Select(p => p.Name)));
+        }
+    }
+
+    /// <summary>Generates a Select and an Insert command of each entity family on the screen's second page.</summary>
+    private static void GenerateAll(AdapterCommandUI ui)
+    {
+        Find<TabControl>(ui, "commandsTab").SelectedIndex = 1;
+        Find<ComboBox>(ui, "cboMetadataTypes").SelectedItem = "Entity Families";
+        Find<Button>(ui, "btnSelectMany").PerformClick();
+        Find<CheckBox>(ui, "chkSelect").Checked = true;
+        Find<CheckBox>(ui, "chkInsert").Checked = true;
+        Find<Button>(ui, "btnGenerateCommands").PerformClick();
+    }
+
     [Fact]
     public void CommandScreen_GenerateMultipleCommandsRaisesOneCommandPerCheckedKind()
     {
         AdapterCommandUI ui = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = SavedConnection(), RunTimeData = null } };
+        List<CommandGeneratedEventArgs> raised = new List<CommandGeneratedEventArgs>();
         List<string> generated = new List<string>();
         ui.Command.CommandGenerated += (sender, e) =>
         {
-            foreach (DictionaryEntry entry in e.Commands)
-            {
-                IAdapterCommand command = (IAdapterCommand)entry.Value;
-                AdapterCommand saved = new AdapterCommand { RunTimeData = command.RunTimeData };
-                generated.Add(e.Name + ";" + entry.Key + ";" + command.Name + ";" + saved.Columns.Count + ";" + saved.Parameters.Count);
-            }
+            raised.Add(e);
+            generated.AddRange(Describe(e));
         };
         using (Show(ui))
         {
-            Find<TabControl>(ui, "commandsTab").SelectedIndex = 1;
-            Find<ComboBox>(ui, "cboMetadataTypes").SelectedItem = "Entity Families";
-            Find<ListBox>(ui, "lstAvailableMetadataObjects").SelectedItem = "Equipment";
-            Find<Button>(ui, "btnSelectOne").PerformClick();
-            Find<CheckBox>(ui, "chkSelect").Checked = true;
-            Find<CheckBox>(ui, "chkInsert").Checked = true;
-            Find<Button>(ui, "btnGenerateCommands").PerformClick();
+            GenerateAll(ui);
         }
-        generated.Sort();
-        Assert.Equal(new[] { "Equipment;Insert;Equipment Insert;0;8", "Equipment;Select;Equipment Select;8;0" }, generated);
+        // What a later object generates leaves the commands handed on before it as they were.
+        Assert.Equal(generated, raised.SelectMany(Describe));
+        Assert.Equal(new[] { "Equipment;Insert;Equipment Insert;INSERT;0;8", "Equipment;Select;Equipment Select;SELECT;8;0",
+            "Functional_Location;Insert;Functional_Location Insert;INSERT;0;5", "Functional_Location;Select;Functional_Location Select;SELECT;5;0" },
+            generated.Select(g => g.Substring(0, g.IndexOf('|'))).OrderBy(g => g, StringComparer.Ordinal));
+
+        // A generation that fails tells the user why.
+        AdapterCommandUI unsaved = new AdapterCommandUI { Command = new AdapterCommand { Name = "Equipment", Connection = new AdapterConnection { Name = "unsaved", ConnectionString = demo.ConnectionText() } } };
+        List<string> shown = new List<string>();
+        Timer timer = new Timer { Interval = 100 };
+        timer.Tick += (sender, e) =>
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Generate Multiple Commands").ToList())
+            {
+                shown.Add(box.Text);
+                box.Close();
+            }
+        };
+        using (Show(unsaved))
+        {
+            timer.Start();
+            GenerateAll(unsaved);
+            timer.Stop();
+        }
+        Assert.Equal(new[] { "Generate Multiple Commands" }, shown);
     }
 }

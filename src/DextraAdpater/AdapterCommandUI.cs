@@ -739,7 +739,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				{
 					_command.Columns = new Columns();
 				}
-				_command.Columns.Clear();
+				_command.Columns = new Columns();
 
 				if (ds != null && ds.Tables.Count > 0  && ds.Tables[0] != null && ds.Tables[0].Columns != null) 
 				{
@@ -798,7 +798,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				{
 					_command.Parameters = new Parameters();
 				}
-				_command.Parameters.Clear();
+				_command.Parameters = new Parameters();
 
 				if (ds != null && ds.Tables.Count > 0  && ds.Tables[0] != null && ds.Tables[0].Columns != null) 
 				{
@@ -855,7 +855,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				commandUtility.ParametersXML = XmlUtils.Serialize(_command.Parameters.GetType(), _command.Parameters);
 			}
 
-			_command.DesignTimeData = GetKeyFromNameValueCollection(_commandTypesNVC, cboDefCommandTypes.Text);
+			_command.DesignTimeData = commandTypeID;
 			_command.RunTimeData = XmlUtils.Serialize(commandUtility.GetType(), commandUtility);
 
 			oAdapterCommand.Parameters = _command.Parameters;
@@ -1065,7 +1065,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 			{
 				for (int ctr=0; ctr < lstSelectedMetadataObjects.Items.Count; ctr++)
 				{
-					generatedCommand.Clear();
+					generatedCommand = new Hashtable();
 					metadataObject = lstSelectedMetadataObjects.Items[ctr].ToString();
 					metadataObjectID = GetIDFromMetadataObjects(metadataObject);
 					metadataTypeID = GetKeyFromNameValueCollection(_metadataTypesNVC, cboMetadataTypes.Text);
@@ -1127,6 +1127,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 			{
 				string message = ex.Message;
 				message += ".";
+				MessageBox.Show(this, message, pageGenerate.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 			finally
 			{
