@@ -735,10 +735,6 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				pc = null;	  
 				_columnExtendedProperty = string.Empty;
 
-				if (_command.Columns == null)
-				{
-					_command.Columns = new Columns();
-				}
 				_command.Columns = new Columns();
 
 				if (ds != null && ds.Tables.Count > 0  && ds.Tables[0] != null && ds.Tables[0].Columns != null) 
@@ -794,10 +790,6 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				pc = null;	  
 				_columnExtendedProperty = string.Empty;
 
-				if (_command.Parameters == null)
-				{
-					_command.Parameters = new Parameters();
-				}
 				_command.Parameters = new Parameters();
 
 				if (ds != null && ds.Tables.Count > 0  && ds.Tables[0] != null && ds.Tables[0].Columns != null) 
