@@ -572,7 +572,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			ApplicationUser			user = null;
 			ServerResources			serverResources = new ServerResources();
 			DataRow					record = null;
-			string					errMessage = string.Empty;
+			string					queryMessage = string.Empty;
 			string					query = string.Empty;
 
 			if (connection == null)
@@ -599,9 +599,9 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 					Command			cmd = new Command(user);
 					Rowset		rs = null;
 					ColumnDefinition	cd = null;
-					string				metaSQL = string.Empty;
-					string				bracket0 = "[";
-					string				bracket1 = "]";
+					string				parameterValues = string.Empty;
+					string				openBracket = "[";
+					string				closeBracket = "]";
 
 					query = COMMAND_SELECT;
 					
@@ -610,8 +610,8 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 					{
 						if (commandUtility.MetadataType == TYPE_RELATIONSHIP_FAMILIES)
 						{
-							bracket0 = "{";
-							bracket1 = "}";
+							openBracket = "{";
+							closeBracket = "}";
 						}
 
 						for (int i = 0; i < viewColumns.Count; i++)
@@ -625,11 +625,11 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 
 							if (cd.Name == COL_ENTY_KEY || cd.Name == COL_REL_KEY  || cd.Name == COL_ENTY_PRED_KEY  || cd.Name == COL_ENTY_SUCC_KEY)
 							{
-								query = query + " " + bracket0 + commandUtility.MetadataObjectID + bracket1 + "." + cd.Name;
+								query = query + " " + openBracket + commandUtility.MetadataObjectID + closeBracket + "." + cd.Name;
 							}
 							else
 							{    
-								query = query + " " + bracket0 + commandUtility.MetadataObjectID + bracket1 + "." + bracket0 + cd.Name + bracket1;
+								query = query + " " + openBracket + commandUtility.MetadataObjectID + closeBracket + "." + openBracket + cd.Name + closeBracket;
 							}
 						}
 						
@@ -637,19 +637,19 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 							commandUtility.Clauses.ToUpperInvariant().StartsWith(" FROM") ||
 							commandUtility.Clauses.ToUpperInvariant().StartsWith("\tFROM"))
 						{
-							commandUtility.Clauses = ProceessQueryReplacement(commandUtility.Clauses,ref context);
+							commandUtility.Clauses = ProcessQueryReplacement(commandUtility.Clauses,ref context);
 							query = query + " " + commandUtility.Clauses;
 						}
 						else
 						{
-							query = query + " FROM " + bracket0 + commandUtility.MetadataObjectID + bracket1 + " ";
-							commandUtility.Clauses = ProceessQueryReplacement(commandUtility.Clauses,ref context);
+							query = query + " FROM " + openBracket + commandUtility.MetadataObjectID + closeBracket + " ";
+							commandUtility.Clauses = ProcessQueryReplacement(commandUtility.Clauses,ref context);
 							query = query + commandUtility.Clauses;
 						}
 					}
 					else if (commandUtility.MetadataType == TYPE_QUERIES)
 					{
-						commandUtility.Clauses = ProceessQueryReplacement(commandUtility.Clauses,ref context);
+						commandUtility.Clauses = ProcessQueryReplacement(commandUtility.Clauses,ref context);
 						query = commandUtility.Clauses;
 						
 					}
@@ -660,12 +660,12 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 
 						if (cm != null)
 						{
-							commandUtility.MetadataObjectID = ProceessQueryReplacement(commandUtility.MetadataObjectID,ref context);
+							commandUtility.MetadataObjectID = ProcessQueryReplacement(commandUtility.MetadataObjectID,ref context);
 							ci = cm.FindItemByPath(commandUtility.MetadataObjectID);
 							if (ci != null)
 							{
 								query = ci.Properties.FindItem("Query Source").Value.ToString();
-								query = ProceessQueryReplacement(query,ref context);
+								query = ProcessQueryReplacement(query,ref context);
 							}
 						}
 					}
@@ -677,7 +677,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 
 					cmd.Parameters.Generate();
 
-					metaSQL = "Parameters:";
+					parameterValues = "Parameters:";
 
 					for(int i=0;i<cmd.Parameters.Count;i++)
 					{
@@ -688,7 +688,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 							{
 								if(context.Variables[TheKey]!= null)
 								{
-									metaSQL = metaSQL + "  " + TheKey + " = " + context.Variables[TheKey].ToString();
+									parameterValues = parameterValues + "  " + TheKey + " = " + context.Variables[TheKey].ToString();
 								}
 								if(cmd.Parameters[i].IsMultiValue)
 								{
@@ -719,12 +719,12 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 					
 					if(bUseCommand)
 					{
-						errMessage = serverResources.GetResourceString("LBL_QUERY_SHOWN_DIFFERENT") + " " + query + "   " + metaSQL;
-						errMessage = errMessage.Replace("\"",string.Empty);
-						errMessage = errMessage.Replace("{","(");
-						errMessage = errMessage.Replace("}",")");
+						queryMessage = serverResources.GetResourceString("LBL_QUERY_SHOWN_DIFFERENT") + " " + query + "   " + parameterValues;
+						queryMessage = queryMessage.Replace("\"",string.Empty);
+						queryMessage = queryMessage.Replace("{","(");
+						queryMessage = queryMessage.Replace("}",")");
 										
-						logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, errMessage);
+						logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, queryMessage);
 						
 						rs = cmd.Execute(0, 70000, RowsetMode.ReadOnly);
 
@@ -1148,7 +1148,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 
 					if (cm != null)
 					{
-						commandUtility.MetadataObjectID = ProceessQueryReplacement(commandUtility.MetadataObjectID,ref context);
+						commandUtility.MetadataObjectID = ProcessQueryReplacement(commandUtility.MetadataObjectID,ref context);
 						ci = cm.FindItemByPath(commandUtility.MetadataObjectID);
 						if (ci != null)
 						{
@@ -2696,7 +2696,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 		/// </summary>
 		/// <param name="CurrentValue">Query SQL</param>
 		/// <returns>Return string - New Query SQL</returns>
-		internal static string ProceessQueryReplacement(string CurrentValue,ref Context context)
+		internal static string ProcessQueryReplacement(string CurrentValue,ref Context context)
 		{
 			ArrayList keys = new ArrayList();
 			keys.AddRange(context.Variables.Keys);
