@@ -99,7 +99,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 		private System.Windows.Forms.ListBox lstSelectedMetadataObjects;
 		private System.Windows.Forms.ListBox lstAvailableMetadataObjects;
 		private System.Windows.Forms.Label lblAvailableMetadataObjects;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label lblDefMetadataTypes;
 		private System.Windows.Forms.ComboBox cboDefMetadataTypes;
 		private System.Windows.Forms.Label lblCommandType;
 		private System.Windows.Forms.ComboBox cboDefCommandTypes;
@@ -210,7 +210,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
             this.cboDefMetadataObjects = new System.Windows.Forms.ComboBox();
             this.lblCommandType = new System.Windows.Forms.Label();
             this.cboDefCommandTypes = new System.Windows.Forms.ComboBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblDefMetadataTypes = new System.Windows.Forms.Label();
             this.cboDefMetadataTypes = new System.Windows.Forms.ComboBox();
             this.pageGenerate = new System.Windows.Forms.TabPage();
             this.btnGenerateCommands = new System.Windows.Forms.Button();
@@ -266,7 +266,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
             this.pageDefinition.Controls.Add(this.cboDefMetadataObjects);
             this.pageDefinition.Controls.Add(this.lblCommandType);
             this.pageDefinition.Controls.Add(this.cboDefCommandTypes);
-            this.pageDefinition.Controls.Add(this.label1);
+            this.pageDefinition.Controls.Add(this.lblDefMetadataTypes);
             this.pageDefinition.Controls.Add(this.cboDefMetadataTypes);
             this.pageDefinition.Location = new System.Drawing.Point(4, 22);
             this.pageDefinition.Name = "pageDefinition";
@@ -447,14 +447,14 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
             this.cboDefCommandTypes.TabIndex = 0;
             this.cboDefCommandTypes.SelectedIndexChanged += new System.EventHandler(this.cboDefCommandTypes_SelectedIndexChanged);
             // 
-            // label1
+            // lblDefMetadataTypes
             // 
-            this.label1.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.label1.Location = new System.Drawing.Point(8, 52);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(176, 16);
-            this.label1.TabIndex = 37;
-            this.label1.Text = "Metadata Object Type";
+            this.lblDefMetadataTypes.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.lblDefMetadataTypes.Location = new System.Drawing.Point(8, 52);
+            this.lblDefMetadataTypes.Name = "lblDefMetadataTypes";
+            this.lblDefMetadataTypes.Size = new System.Drawing.Size(176, 16);
+            this.lblDefMetadataTypes.TabIndex = 37;
+            this.lblDefMetadataTypes.Text = "Metadata Object Type";
             // 
             // cboDefMetadataTypes
             // 
@@ -689,26 +689,26 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 
 		public void SetValues()
 		{	
-			string _metadataObjectID = GetIDFromMetadataObjects(cboDefMetadataObjects.Text);
+			string metadataObjectID = GetIDFromMetadataObjects(cboDefMetadataObjects.Text);
 
 			if (cboDefMetadataTypes.Text == _resourceManager.GetResourceString(TYPE_QUERIES))
 			{
-                _metadataObjectID = TYPE_QUERIES;
+                metadataObjectID = TYPE_QUERIES;
 			}
 
 			GenerateBeldaviaCommand(ref _commandUtility, _command.Name, GetKeyFromNameValueCollection(_commandTypesNVC, cboDefCommandTypes.Text), 
-				GetKeyFromNameValueCollection(_metadataTypesNVC, cboDefMetadataTypes.Text), _metadataObjectID, GetIncludedColumns(_columnsDataset, false));
+				GetKeyFromNameValueCollection(_metadataTypesNVC, cboDefMetadataTypes.Text), metadataObjectID, GetIncludedColumns(_columnsDataset, false));
 		}
 
 		public IAdapterCommand GenerateBeldaviaCommand(ref CommandUtility commandUtility, string commandName, string commandTypeID, string metadataTypeID, string metadataObjectID, ArrayList includedColumns)
 		{
 			DataSet ds = null;
 			DataColumn column = null;
-			Column _column = null;
-			Parameter _parameter = null;
+			Column commandColumn = null;
+			Parameter commandParameter = null;
 			PropertyCollection pc = null;
-			string _columnExtendedProperty = string.Empty;
-			string _currentColumnName = string.Empty;
+			string columnExtendedProperty = string.Empty;
+			string currentColumnName = string.Empty;
 
 			AdapterCommand oAdapterCommand = new AdapterCommand();
 			oAdapterCommand.Connection = _command.Connection;
@@ -731,9 +731,9 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				}
 				
 				column = null;
-				_column = null;
+				commandColumn = null;
 				pc = null;	  
-				_columnExtendedProperty = string.Empty;
+				columnExtendedProperty = string.Empty;
 
 				_command.Columns = new Columns();
 
@@ -741,20 +741,20 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				{
 					for (int j =0; j < includedColumns.Count; j++)
 					{
-						_currentColumnName = includedColumns[j].ToString();
-						column = ds.Tables[0].Columns[_currentColumnName];
+						currentColumnName = includedColumns[j].ToString();
+						column = ds.Tables[0].Columns[currentColumnName];
 
 						if (column != null) 
 						{
 							pc = column.ExtendedProperties;
-							_columnExtendedProperty = string.Empty;
+							columnExtendedProperty = string.Empty;
 
 							if (Convert.ToBoolean(pc[PROP_IS_ID]))
 							{
-								_columnExtendedProperty = PROP_IS_ID;
+								columnExtendedProperty = PROP_IS_ID;
 							}
                             
-							_column = new Column(
+							commandColumn = new Column(
 								column.ColumnName, 
 								column.Caption, 
 								j, 
@@ -767,14 +767,14 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 								false, 
 								column.MaxLength.ToString(), 
 								j.ToString(), 
-								_columnExtendedProperty );
+								columnExtendedProperty );
 
-							_column.ExtendedProperties = new KeyValueCollection();
+							commandColumn.ExtendedProperties = new KeyValueCollection();
 
-							_column.ExtendedProperties.Add(new KeyValue(PROP_IS_SYSTEM_FIELD, pc[PROP_IS_SYSTEM_FIELD].ToString()));
-							_column.ExtendedProperties.Add(new KeyValue(PROP_ACTUAL_ID, pc[PROP_ACTUAL_ID].ToString()));
+							commandColumn.ExtendedProperties.Add(new KeyValue(PROP_IS_SYSTEM_FIELD, pc[PROP_IS_SYSTEM_FIELD].ToString()));
+							commandColumn.ExtendedProperties.Add(new KeyValue(PROP_ACTUAL_ID, pc[PROP_ACTUAL_ID].ToString()));
 
-							_command.Columns.Add(_column);
+							_command.Columns.Add(commandColumn);
 						}
 					} // for (int j =0; j < includedColumns.Count; j++)
 
@@ -786,9 +786,9 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				ds = _command.Connection.Server.GetObjectDefinition(_command.Connection.Name, metadataObjectID, commandUtility.MetadataType, null, null);
 				
 				column = null;
-				_parameter = null;
+				commandParameter = null;
 				pc = null;	  
-				_columnExtendedProperty = string.Empty;
+				columnExtendedProperty = string.Empty;
 
 				_command.Parameters = new Parameters();
 
@@ -796,21 +796,21 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 				{
 					for (int j =0; j < includedColumns.Count; j++)
 					{
-						_currentColumnName = includedColumns[j].ToString();
-						column = ds.Tables[0].Columns[_currentColumnName];
+						currentColumnName = includedColumns[j].ToString();
+						column = ds.Tables[0].Columns[currentColumnName];
 
 						if (column != null) 
 						{
 							pc = column.ExtendedProperties;
 
-							_columnExtendedProperty = string.Empty;
+							columnExtendedProperty = string.Empty;
 
 							if (Convert.ToBoolean(pc[PROP_IS_ID]))
 							{
-								_columnExtendedProperty = PROP_IS_ID;
+								columnExtendedProperty = PROP_IS_ID;
 							}
 
-                            _parameter = new Parameter(
+                            commandParameter = new Parameter(
 								"@" + column.ColumnName, 
 								column.Caption, 
 								j, column.DataType.ToString(), 
@@ -824,12 +824,12 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 								j.ToString(),
 								DataRowVersion.Default );
 
-							_parameter.ExtendedProperties = new KeyValueCollection();
+							commandParameter.ExtendedProperties = new KeyValueCollection();
 
-							_parameter.ExtendedProperties.Add(new KeyValue(PROP_IS_SYSTEM_FIELD, pc[PROP_IS_SYSTEM_FIELD].ToString()));
-							_parameter.ExtendedProperties.Add(new KeyValue(PROP_ACTUAL_ID, pc[PROP_ACTUAL_ID].ToString()));
+							commandParameter.ExtendedProperties.Add(new KeyValue(PROP_IS_SYSTEM_FIELD, pc[PROP_IS_SYSTEM_FIELD].ToString()));
+							commandParameter.ExtendedProperties.Add(new KeyValue(PROP_ACTUAL_ID, pc[PROP_ACTUAL_ID].ToString()));
 
-							_command.Parameters.Add(_parameter);
+							_command.Parameters.Add(commandParameter);
 						}
 					} // for (int j =0; j < includedColumns.Count; j++)
 				}
@@ -1414,7 +1414,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 					PropertyCollection pc = null;
 					string columnExtendedProperty = string.Empty;
 					object[] objColumn = new object[5];
-					ArrayList _addedColumns = new ArrayList();
+					ArrayList addedColumns = new ArrayList();
 
 					if (_commandUtility.ParametersXML.Length > 0)
 					{
@@ -1472,7 +1472,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 						{
 							for (int ctr = 0; ctr < _command.Columns.Count; ctr++)
 							{
-								_addedColumns.Add(_command.Columns[ctr].Name);
+								addedColumns.Add(_command.Columns[ctr].Name);
 
 								columnExtendedProperty = string.Empty;
 
@@ -1495,7 +1495,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 						{
 							for (int ctr = 0; ctr < _command.Parameters.Count; ctr++)
 							{
-								_addedColumns.Add(_command.Parameters[ctr].ColumnName);
+								addedColumns.Add(_command.Parameters[ctr].ColumnName);
 
 								columnExtendedProperty = string.Empty;
 
@@ -1528,9 +1528,9 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 									columnExtendedProperty = PROP_IS_ID;
 								}
 
-								if (_addedColumns.IndexOf( column.ColumnName ) < 0 )
+								if (addedColumns.IndexOf( column.ColumnName ) < 0 )
 								{
-									objColumn[COL_INCLUDED] = _addedColumns.Count == 0 || cboDefMetadataTypes.Text == _resourceManager.GetResourceString(TYPE_QUERIES) || cboDefMetadataTypes.Text == _resourceManager.GetResourceString(TYPE_QUERIES_STORED);
+									objColumn[COL_INCLUDED] = addedColumns.Count == 0 || cboDefMetadataTypes.Text == _resourceManager.GetResourceString(TYPE_QUERIES) || cboDefMetadataTypes.Text == _resourceManager.GetResourceString(TYPE_QUERIES_STORED);
 									objColumn[COL_NAME] = column.ColumnName;
                                     objColumn[COL_IS_ID] = Convert.ToBoolean(pc[PROP_IS_ID]);
 									objColumn[COL_DATA_TYPE] = column.DataType.ToString();
