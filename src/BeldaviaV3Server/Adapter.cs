@@ -50,8 +50,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
                     updater = (Updater)transaction;
                 }
                 
-                CommandUtility cmdUtility = new CommandUtility();
-                cmdUtility = (CommandUtility)XmlUtils.Deserialize(cmdUtility.GetType(), removeCommand.Definition.SourceText);
+                CommandUtility cmdUtility = (CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), removeCommand.Definition.SourceText);
                 
                 if (cmdUtility.MetadataType == TYPE_ENTITY_FAMILIES)
                 {
@@ -81,8 +80,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
                     updater = (Updater)transaction;
                 }
 
-                CommandUtility cmdUtility = new CommandUtility();
-                cmdUtility = (CommandUtility)XmlUtils.Deserialize(cmdUtility.GetType(), editCommand.Definition.SourceText);
+                CommandUtility cmdUtility = (CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), editCommand.Definition.SourceText);
                 if (cmdUtility.MetadataType == TYPE_ENTITY_FAMILIES)
                 {
                     Utility.InsertUpdateEntity(ref _logger, false, cmdUtility, ref editCommand, ref viewColumns, ref connection, ref transaction, ref records,
@@ -120,8 +118,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
                     updater = (Updater)transaction;
                 }
 
-                CommandUtility cmdUtility = new CommandUtility();
-                cmdUtility = (CommandUtility)XmlUtils.Deserialize(cmdUtility.GetType(), addCommand.Definition.SourceText);
+                CommandUtility cmdUtility = (CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), addCommand.Definition.SourceText);
                 if (cmdUtility.MetadataType == TYPE_ENTITY_FAMILIES)
                 {
                     Utility.InsertUpdateEntity(ref _logger, true, cmdUtility, ref addCommand, ref viewColumns, ref connection, ref transaction, ref records,
@@ -267,7 +264,6 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             catch (Exception ex)
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
-                updater = null;
                 throw;
             }
 
@@ -290,7 +286,6 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
             catch (Exception ex)
             {
                 _logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, ex.Message + "\r\n" + ex.StackTrace);
-                updater = null;
                 throw;
             }
             _logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Exiting RollbackTransaction()");

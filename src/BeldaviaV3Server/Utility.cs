@@ -135,12 +135,12 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 		/// <returns>Returns the application user</returns>
 		internal static ApplicationUser GetUser(ref Logger logger, string connectionText)
 		{
-			ConnectionUtility			connectionUtility = new ConnectionUtility();
+			ConnectionUtility			connectionUtility = null;
 			ApplicationUser				user = null;
 
 			try
 			{
-				connectionUtility = (ConnectionUtility)XmlUtils.Deserialize(connectionUtility.GetType(), connectionText);
+				connectionUtility = (ConnectionUtility)XmlUtils.Deserialize(typeof(ConnectionUtility), connectionText);
 				BeldaviaEndPoint endPoint = GetBeldaviaEndPoint(connectionUtility.ApplicationServer);
 				user = ApplicationUser.Login(endPoint, connectionUtility.Datasource, connectionUtility.UserID, connectionUtility.Password);
 			}
@@ -162,7 +162,6 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 		{
 			ArrayList	list = new ArrayList();
 			ApplicationUser user = GetUser(ref logger, connectionText);
-			string		item = null;
 
 			try
 			{
@@ -175,10 +174,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						MetadataReader reader = MetadataReader.CreateInstance(user);
 						for (int i = 0; i < reader.EntityFamilies.Count; i++)
 						{
-							item = string.Empty;
-							item = reader.EntityFamilies[i].ID;
-							item = item + ITEM_SEPARATOR + reader.EntityFamilies[i].Caption;
-							list.Add(item);
+							list.Add(reader.EntityFamilies[i].ID + ITEM_SEPARATOR + reader.EntityFamilies[i].Caption);
 						}
 					}
 					else if (type == TYPE_RELATIONSHIP_FAMILIES)
@@ -186,10 +182,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						MetadataReader reader = MetadataReader.CreateInstance(user);
 						for (int i = 0; i < reader.RelationshipFamilies.Count; i++)
 						{
-							item = string.Empty;
-							item = reader.RelationshipFamilies[i].ID;
-							item = item + ITEM_SEPARATOR + reader.RelationshipFamilies[i].Caption;
-							list.Add(item);
+							list.Add(reader.RelationshipFamilies[i].ID + ITEM_SEPARATOR + reader.RelationshipFamilies[i].Caption);
 						}
 					}
 					else if ((type == TYPE_QUERIES_STORED) || (type == TYPE_QUERY_PARAMETERS))
@@ -217,10 +210,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 									if (results.Rows[j][0] != System.DBNull.Value)
 									{
 										string path = f.Path + "\\" + results.Rows[j][0].ToString();
-										item = string.Empty;
-										item = path;
-										item = item + ITEM_SEPARATOR + path;
-										list.Add(item);
+										list.Add(path + ITEM_SEPARATOR + path);
 									}
 								}
 							}
@@ -231,10 +221,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						SystemCodeReader reader = SystemCodeReader.CreateInstance(user);
 						for (int i = 0; i < reader.Tables.Count; i++)
 						{
-							item = string.Empty;
-							item = reader.Tables[i].ID;
-							item = item + ITEM_SEPARATOR + reader.Tables[i].ID;
-							list.Add(item);
+							list.Add(reader.Tables[i].ID + ITEM_SEPARATOR + reader.Tables[i].ID);
 						}
 					}
 					else if (type == SUBTYPE_REF_SYSTEM_CODE_TABLES)
@@ -250,10 +237,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						UomReader reader = UomReader.CreateInstance(user);
 						for (int i = 0; i < reader.ConversionSets.Count; i++)
 						{
-							item = string.Empty;
-							item = reader.ConversionSets[i].ID;
-							item = item + ITEM_SEPARATOR + reader.ConversionSets[i].ID;
-							list.Add(item);
+							list.Add(reader.ConversionSets[i].ID + ITEM_SEPARATOR + reader.ConversionSets[i].ID);
 						}
 					}
 					else if (type == TYPE_METADATA)
@@ -261,10 +245,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						MetadataReader reader = MetadataReader.CreateInstance(user);
 						for (int i = 0; i < reader.EntityFamilies.Count; i++)
 						{
-							item = string.Empty;
-							item = reader.EntityFamilies[i].ID;
-							item = item + ITEM_SEPARATOR + reader.EntityFamilies[i].Caption;
-							list.Add(item);
+							list.Add(reader.EntityFamilies[i].ID + ITEM_SEPARATOR + reader.EntityFamilies[i].Caption);
 						}
 					}
 				}
@@ -273,7 +254,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			{ 
 				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace);
 			}
-			return (ArrayList)list.Clone();
+			return list;
 		}
 
 		/// <summary>
@@ -568,7 +549,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 		/// <param name="results">Returned records.</param>
 		internal static void SelectRecords(ref Logger logger, ref Dexterra.Server.MetaData.Command queryCommand, ref IList viewColumns, ref object connection, ref DataTable results, ref Context context)
 		{
-			CommandUtility			commandUtility = new CommandUtility();
+			CommandUtility			commandUtility = null;
 			ApplicationUser			user = null;
 			ServerResources			serverResources = new ServerResources();
 			DataRow					record = null;
@@ -584,7 +565,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				user = (ApplicationUser) connection;
 			}
 		
-			commandUtility = (CommandUtility)XmlUtils.Deserialize(commandUtility.GetType(), queryCommand.Definition.SourceText);
+			commandUtility = (CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), queryCommand.Definition.SourceText);
 			
 			logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Selecting Records for Command: " + commandUtility.Name + "    Metadata Object ID: " + commandUtility.MetadataObjectID);
 
@@ -1296,8 +1277,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						if(cmd.CommandText.IndexOf("(?") >= 0)
 						{
 							ServerResources serverResources = new ServerResources();
-							string errorWithQuery = string.Empty;
-							errorWithQuery = serverResources.GetResourceString("LBL_QUERY_SHOWN_DIFFERENT") + "  " + cmd.CommandText;
+							string errorWithQuery = serverResources.GetResourceString("LBL_QUERY_SHOWN_DIFFERENT") + "  " + cmd.CommandText;
 							errorWithQuery = errorWithQuery.Replace("\"",string.Empty);
 							errorWithQuery = errorWithQuery.Replace("{","(");
 							errorWithQuery = errorWithQuery.Replace("}",")");
@@ -1381,7 +1361,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 		/// <param name="results">Returned records.</param>
 		internal static void SelectRecordsForUpdate (ref Logger logger, ref Dexterra.Server.MetaData.Command queryCommand, ref IList viewColumns, ref object connection, ref DataRow[] records, ref DataTable results, ref Context context)
 		{
-			CommandUtility			commandUtility = new CommandUtility();
+			CommandUtility			commandUtility = null;
 			ApplicationUser			user = null;
 			ServerResources			serverResources = new ServerResources();
 			DataRow					record = null;
@@ -1397,7 +1377,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				user = (ApplicationUser) connection;
 			}
 		
-			commandUtility = (CommandUtility)XmlUtils.Deserialize(commandUtility.GetType(), queryCommand.Definition.SourceText);
+			commandUtility = (CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), queryCommand.Definition.SourceText);
 
 			logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Selecting Records for Update for Command: " + commandUtility.Name + "    Metadata Object ID: " + commandUtility.MetadataObjectID);
 
@@ -2414,10 +2394,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 								code = referenceCodes[j];
 								if (refTables.IndexOf(code.TableID) < 0)
 								{
-									string item = string.Empty;
-									item = code.TableID;
-									item = item + ITEM_SEPARATOR + code.TableID;
-									list.Add(item);
+									list.Add(code.TableID + ITEM_SEPARATOR + code.TableID);
 									refTables.Add(code.TableID);
 								}
 							}
@@ -2430,7 +2407,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			{ 
 				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace);
 			}
-			return (ArrayList)list.Clone();
+			return list;
 		}
 
 		private static ArrayList GetReferencedSystemCodes(ref Logger logger, ApplicationUser user, string connectionText, string tableID)
@@ -2450,10 +2427,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 						code = codeTable.Codes[i];
 						if (code != null)
 						{
-							string item = string.Empty;
-							item = code.Value;
-							item = item + ITEM_SEPARATOR + code.DisplayValue;
-							list.Add(item);
+							list.Add(code.Value + ITEM_SEPARATOR + code.DisplayValue);
 						}
 					}
 				}
@@ -2462,7 +2436,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			{ 
 				logger.WriteLine(TraceLevel.Error, ADAPTER_NAME, e.Message + "\n\n" + e.StackTrace);
 			}
-			return (ArrayList)list.Clone();
+			return list;
 		}
 
 		private static string GetRootFolderID(string catalogPath)
@@ -2661,9 +2635,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 
 		internal static BeldaviaEndPoint GetBeldaviaEndPoint(string applicationServer)
 		{
-			BeldaviaEndPoint endPoint = null;
-			endPoint = new BeldaviaEndPoint(applicationServer);
-			return endPoint;
+			return new BeldaviaEndPoint(applicationServer);
 		}
 
 		/// <summary>
@@ -2678,7 +2650,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 			ArrayList list = new ArrayList();
 			if (parametersXML.Length <= 0)
 			{
-				return (ArrayList)list.Clone();
+				return list;
 			}
 			string[] parameters = parametersXML.Split(new char[]{'@'});
 			string parameter = null;
@@ -2687,7 +2659,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				parameter = parameters[i].Substring(0,parameters[i].IndexOf("<"));
 				list.Add(parameter);
 			}
-			return (ArrayList)list.Clone();
+			return list;
 		}
 
 		/// <summary>
