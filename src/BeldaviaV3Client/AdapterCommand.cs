@@ -185,11 +185,10 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
             }
             set
             {
-                CommandUtility commandUtility = new CommandUtility();
                 _runTimeData = value;
                 if (_runTimeData != null)
                 {
-                    commandUtility = (CommandUtility)XmlUtils.Deserialize(commandUtility.GetType(), _runTimeData);
+                    CommandUtility commandUtility = (CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), _runTimeData);
                     if (commandUtility.CommandType != string.Empty)
                     {
                         if (commandUtility.CommandType == COMMAND_SELECT)

@@ -677,10 +677,8 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 					_command.RunTimeData = value.RunTimeData;
 					_command.Filters = value.Filters;
 				}
-				catch(Exception ex) 
+				catch(Exception) 
 				{
-					string message = ex.Message;
-					message += ".";
 				}
 			}
 
@@ -1117,9 +1115,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 			}
 			catch(Exception ex) 
 			{
-				string message = ex.Message;
-				message += ".";
-				MessageBox.Show(this, message, pageGenerate.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(this, ex.Message + ".", pageGenerate.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 			finally
 			{
@@ -1387,7 +1383,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 					}
 				}
 			}
-			return (ArrayList) includedColumns.Clone();
+			return includedColumns;
 		}
 
 		private void GetAndPopulateColumns()
@@ -1543,7 +1539,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 									{
 										if (_columnsDataset.Tables[0].Rows[ctrCols][COL_NAME].ToString() == column.ColumnName)
 										{
-											_columnsDataset.Tables[0].Rows[ctrCols][COL_IS_ID] = Convert.ToBoolean(pc[PROP_IS_ID]); ;
+											_columnsDataset.Tables[0].Rows[ctrCols][COL_IS_ID] = Convert.ToBoolean(pc[PROP_IS_ID]);
 											break;
 										}
 									}
