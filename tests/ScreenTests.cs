@@ -47,6 +47,11 @@ public class ScreenTests
         return new AdapterCommand { RunTimeData = generated.RunTimeData };
     }
 
+    private static string Clauses(IAdapterCommand command)
+    {
+        return ((CommandUtility)XmlUtils.Deserialize(typeof(CommandUtility), command.RunTimeData)).Clauses;
+    }
+
     private Command ServerCommand(AdapterCommand command)
     {
         Command serverCommand = new Command();
@@ -120,9 +125,11 @@ public class ScreenTests
             Find<ComboBox>(ui, "cboDefCommandTypes").SelectedItem = "Select";
             Find<ComboBox>(ui, "cboDefMetadataTypes").SelectedItem = "Entity Families";
             Find<ComboBox>(ui, "cboDefMetadataObjects").SelectedItem = "Equipment";
+            Find<TextBox>(ui, "txtClauses").Text = "WHERE [Equipment].[STATUS] = 'Spare'";
             Application.DoEvents();
             ui.SetValues();
         }
+        Assert.Equal("WHERE [Equipment].[STATUS] = 'Spare'", Clauses(ui.Command));
         Columns columns = new AdapterCommand { RunTimeData = ui.Command.RunTimeData }.Columns;
         Assert.Equal("ENTY_KEY", columns[0].Name);
         Assert.Equal(8, columns.Count);
@@ -172,8 +179,11 @@ public class ScreenTests
         };
         using (Show(ui))
         {
+            Find<TextBox>(ui, "txtClauses").Text = "WHERE [Equipment].[STATUS] = 'Spare'";
             GenerateAll(ui);
         }
+        // The definition page's clause is not the generated commands'.
+        Assert.All(raised.SelectMany(e => e.Commands.Values.Cast<IAdapterCommand>()), c => Assert.Equal(string.Empty, Clauses(c)));
         // What a later object generates leaves the commands handed on before it as they were.
         Assert.Equal(generated, raised.SelectMany(Describe));
         Assert.Equal(new[] { "Equipment;Insert;Equipment Insert;INSERT;0;8", "Equipment;Select;Equipment Select;SELECT;8;0",

@@ -776,7 +776,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Client
 						}
 					} // for (int j =0; j < includedColumns.Count; j++)
 
-                    commandUtility.Clauses = txtClauses.Text;
+                    commandUtility.Clauses = commandUtility == _commandUtility ? txtClauses.Text : string.Empty;
 				}
 			}
 			else 
