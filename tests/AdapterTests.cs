@@ -131,6 +131,8 @@ public class AdapterTests
         Command command = demo.Command("SELECT", "TYPE_ENTITY_FAMILIES", "Equipment", "WHERE [Equipment].[STATUS] <> '%STATUS%' AND [Equipment].[WEIGHT] > %MIN% ORDER BY [Equipment].[EQUIP_ID]");
         DataTable rows = demo.Select(command, Demo.Context("%STATUS%", "Retired", "%MIN%", "100"), "ENTY_KEY", "EQUIP_ID", "WEIGHT", "INSTALL_DATE", "IS_CRITICAL", "LABEL");
         Assert.Equal(new[] { "3;P-100;120.5;04/01/2019 00:00:00;True;P-100 (Active)", "4;P-200;118;06/15/2020 00:00:00;False;P-200 (Spare)" }, Demo.Rows(rows));
+        // A variable that is there with no value replaces nothing.
+        Assert.Equal(new[] { "P-100", "P-200", "V-300" }, Demo.Rows(demo.Select(command, Demo.Context("%STATUS%", null, "%MIN%", "10"), "EQUIP_ID")));
     }
 
     [Fact]
@@ -155,6 +157,8 @@ public class AdapterTests
     {
         Command byStatus = demo.Command("SELECT", "TYPE_QUERIES_STORED", @"Public\Equipment\Equipment By Status");
         Assert.Equal(new[] { "3;P-100;Active", "4;P-200;Spare" }, Demo.Rows(demo.Select(byStatus, Demo.Context("STATUSLIST", "Active,Spare"), "ENTY_KEY", "EQUIP_ID", "STATUS")));
+        // A many-valued parameter whose variable has no value is not set: no rows.
+        Assert.Empty(demo.Select(byStatus, Demo.Context("STATUSLIST", null), "ENTY_KEY").Rows);
         Command atLocation = demo.Command("SELECT", "TYPE_QUERIES_STORED", @"Public\Equipment\Equipment At Location");
         Assert.Equal(new[] { "P-200;Store" }, Demo.Rows(demo.Select(atLocation, Demo.Context("SITE", "MTL-1"), "EQUIP_ID", "POSITION")));
     }

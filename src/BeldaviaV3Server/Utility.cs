@@ -671,7 +671,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 								{
 									parameterValues = parameterValues + "  " + TheKey + " = " + context.Variables[TheKey].ToString();
 								}
-								if(cmd.Parameters[i].IsMultiValue)
+								if(cmd.Parameters[i].IsMultiValue && context.Variables[TheKey] != null)
 								{
 									string[] items = context.Variables[TheKey].ToString().Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries);
 									cmd.Parameters[i].Value = items;
@@ -1116,6 +1116,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 							results.Rows.Add(record);					
 						}
 					}
+					ent.Dispose();
 					return;
 				}
 			}
@@ -1462,6 +1463,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 								}
 
 								results.Rows.Add(record);
+								mEntity.Dispose();
 							}
 						}
 						else
@@ -1659,6 +1661,18 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 
 									results.Rows.Add(record);
 								}
+							}
+							if (mEntityPred != null)
+							{
+								mEntityPred.Dispose();
+							}
+							if (mEntitySucc != null)
+							{
+								mEntitySucc.Dispose();
+							}
+							if (mRelationship != null)
+							{
+								mRelationship.Dispose();
 							}
 						}
 						else
@@ -1874,6 +1888,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				{
 					try
 					{
+						mRelationship = null;
 						if (actionIsInsert)
 						{
 							logger.WriteLine(TraceLevel.Verbose, ADAPTER_NAME, "Inserting Link into " + family.ID + ", using the Command: " + commandUtility.Name);
@@ -2677,7 +2692,7 @@ namespace Beldavia.DexterraAdapter.BeldaviaV3Server
 				string key = keys[i].ToString();
 				if (CurrentValue.Contains(key))
 				{
-					if (String.IsNullOrEmpty(context.Variables[key].ToString()))
+					if (String.IsNullOrEmpty(Convert.ToString(context.Variables[key])))
 					{
 						continue;
 					}
