@@ -79,13 +79,15 @@ static class Program
 
     static void ShowWithOk(Control control, string title, Action ok)
     {
-        Form form = new Form { Text = title, ClientSize = new Size(control.Width, control.Height + 40) };
-        Button button = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(control.Width - 88, control.Height + 8) };
-        form.Controls.Add(control);
-        form.Controls.Add(button);
-        if (form.ShowDialog() == DialogResult.OK)
+        using (Form form = new Form { Text = title, ClientSize = new Size(control.Width, control.Height + 40) })
         {
-            ok();
+            Button button = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(control.Width - 88, control.Height + 8) };
+            form.Controls.Add(control);
+            form.Controls.Add(button);
+            if (form.ShowDialog() == DialogResult.OK)
+            {
+                ok();
+            }
         }
     }
 
